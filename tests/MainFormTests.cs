@@ -119,8 +119,8 @@ namespace RegularUpdater.Tests
         }
 
         /// <summary>
-        /// Runs Program.Main once for all tests, on a thread of its own: Mono's WinForms resumes
-        /// awaits only on the first UI thread of a process.
+        /// Runs Program.Main once for all tests, on a thread of its own: under Mono, the awaits of a
+        /// second Program.Main in the same process never resume.
         /// </summary>
         public sealed class RunningProgram : IDisposable
         {
