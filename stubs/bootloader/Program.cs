@@ -25,9 +25,7 @@ namespace BootloaderStandIn
 
             while (true)
             {
-                int command = Input.ReadByte();
-                if (command < 0) return;
-                switch (command)
+                switch (ReadByte())
                 {
                     case 0x30: // get sync
                     case 0x50: // enter programming mode
