@@ -80,9 +80,8 @@ namespace Regulär_Updater
             var t = new Timer { Interval = 400 };
             t.Tick += (s, e) =>
             {
-                var tm = (Timer)s;
-                tm.Stop();
-                tm.Dispose();
+                t.Stop();
+                t.Dispose();
                 AutoDetectAndSelect(onStartup: true);
             };
             t.Start();
@@ -112,8 +111,7 @@ namespace Regulär_Updater
         private void AutoDetectAndSelect(bool onStartup)
         {
             LoadComPorts();
-            string reason;
-            var guess = BestGuessModulePort(out reason);
+            var guess = BestGuessModulePort(out _);
             if (!string.IsNullOrEmpty(guess))
             {
                 for (int i = 0; i < CmbPort.Items.Count; i++)
@@ -298,16 +296,15 @@ namespace Regulär_Updater
             // replugging, so a fresh guess replaces it.
             if (!SerialPort.GetPortNames().Contains(com, StringComparer.OrdinalIgnoreCase))
             {
-                string r;
-                var g = BestGuessModulePort(out r);
-                if (!string.IsNullOrEmpty(g))
+                var guess = BestGuessModulePort(out _);
+                if (!string.IsNullOrEmpty(guess))
                 {
                     for (int i = 0; i < CmbPort.Items.Count; i++)
                     {
-                        if (string.Equals(CmbPort.Items[i].ToString(), g, StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(CmbPort.Items[i].ToString(), guess, StringComparison.OrdinalIgnoreCase))
                             CmbPort.SelectedIndex = i;
                     }
-                    com = g;
+                    com = guess;
                 }
                 else
                 {
@@ -316,10 +313,9 @@ namespace Regulär_Updater
                 }
             }
 
-            string openErr;
             // The probe port is disposed before avrdude starts, so it is never held open during
             // flashing.
-            if (!CanOpenPort(com, baud, out openErr))
+            if (!CanOpenPort(com, baud, out _))
             {
                 SetBusy(false, StatusFail);
                 MessageBox.Show(
