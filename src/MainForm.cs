@@ -374,7 +374,7 @@ namespace Regulär_Updater
 
                     var exitTask = Task.Run(() => proc.WaitForExit());
                     // WaitForExit runs on a pool thread so the UI stays responsive. Whichever task
-                    // finishes first wins, and if the 30000 ms delay wins the run counts as a
+                    // finishes first wins, and if the FlashTimeoutMs delay wins the run counts as a
                     // timeout.
                     if (await Task.WhenAny(exitTask, Task.Delay(FlashTimeoutMs)) != exitTask)
                     {
@@ -393,7 +393,7 @@ namespace Regulär_Updater
                         // The bar is filled before SetBusy so it shows as complete rather than as
                         // a marquee.
                         Progress.Style = ProgressBarStyle.Blocks;
-                        Progress.Value = 100;
+                        Progress.Value = Progress.Maximum;
                         SetBusy(false, StatusOk);
                         MessageBox.Show(MsgOk, "Färdigt", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
